@@ -1,0 +1,101 @@
+using System;
+using System.Collections.Generic;
+using System.Text;
+using System.Xml;
+
+namespace Lanralin.Core
+{
+	internal class FldFile
+	{
+		/// <summary>
+		/// Contains a list of all the DPFields: instantiated by LoadFromTxtFile.
+		/// </summary>
+		private Dictionary<string, DPField> m_Fields = new Dictionary<string, DPField>();
+		/// <summary>
+		/// Never cleared by either load method, unlike m_Fields, so a second load adds a second set
+		/// of every field to the section lists.
+		/// </summary>
+		private ReportSectionDPFieldDictionary m_ReportSecionFields = new ReportSectionDPFieldDictionary();
+		public FldFile()
+		{
+		}
+
+		public void LoadFromTxtFile(string saFieldsFileName, bool calculateCaptions)
+		{
+			System.IO.StreamReader file = new System.IO.StreamReader(saFieldsFileName, Encoding.GetEncoding(Hebrew.OemCodePage));
+			m_Fields = new Dictionary<string, DPField>();
+			while (!file.EndOfStream)
+			{ // read the file
+				string l = Lanralin.Hebrew.L2P(file.ReadLine(), false);
+				if (!l.Trim().StartsWith("//") && l.Trim().Length != 0)
+				{
+					DPField field = new DPField();
+					field.LoadFromTxtFileLine(l, calculateCaptions);
+					// A DBField repeated in the file throws here, after some fields are already
+					// loaded.
+					m_Fields.Add(field.DBField, field);
+
+					// A field's Section is mapped to a ReportSection, and the field is grouped
+					// under that section.
+					ReportSection i = SaConvert.StringReportSection(field.Section);
+					DPFieldList dpListForthisSection;
+					if (!m_ReportSecionFields.TryGetValue(i, out dpListForthisSection))
+					{
+						dpListForthisSection = new DPFieldList();
+						m_ReportSecionFields.Add(i, dpListForthisSection);
+					}
+					dpListForthisSection.Add(field);
+				}
+			}
+			file.Close();
+		}
+		public void SaveToXmlFile(string xmlFileName)
+		{
+			XmlDocument doc = new XmlDocument();
+			XmlDeclaration rootElement = doc.CreateXmlDeclaration("1.0", "UTF-8", "yes");
+			doc.AppendChild(rootElement);
+			XmlElement fieldsElement = doc.CreateElement("Fields");
+			foreach (DPField field in m_Fields.Values)
+			{
+				XmlElement fieldElement = field.GetXmlElement(doc);
+				fieldsElement.AppendChild(fieldElement);
+
+			}
+			doc.AppendChild(fieldsElement);
+			doc.Save(xmlFileName);
+		}
+		public void LoadFromXml(string fileName)
+		{
+			m_Fields = new Dictionary<string, DPField>();
+			XmlDocument doc = new XmlDocument();
+			// Stops external resources from being fetched while the file loads.
+			doc.XmlResolver = null;
+			doc.Load(fileName);
+			XmlElement fieldsElement = doc.DocumentElement;
+			XmlNodeList nodeList = fieldsElement.SelectNodes("Field");
+			foreach (XmlNode fieldElement in nodeList)
+			{
+				DPField field = new DPField();
+				field.LoadFromElement((XmlElement)fieldElement);
+				m_Fields.Add(field.DBField, field);
+
+				ReportSection i = SaConvert.StringReportSection(field.Section);
+				DPFieldList dpListForthisSection;
+				if (!m_ReportSecionFields.TryGetValue(i, out dpListForthisSection))
+				{
+					dpListForthisSection = new DPFieldList();
+					m_ReportSecionFields.Add(i, dpListForthisSection);
+				}
+				dpListForthisSection.Add(field);
+			}
+		}
+		public Dictionary<string, DPField> Fields
+		{
+			get { return m_Fields; }
+		}
+		public ReportSectionDPFieldDictionary ReportSecionFields
+		{
+			get { return m_ReportSecionFields; }
+		}
+	}
+}
