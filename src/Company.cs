@@ -190,9 +190,11 @@ namespace Lanralin.Core
 		/// <returns></returns>
 		public Company Copy()
 		{
-			// The copy is rebuilt from the provider by ID alone and keeps no Kind, so RepKind on
-			// the copy cannot parse.
-			return new Company(CompanyId);
+			// The copy is rebuilt from the provider by ID and carries the Kind, which the provider
+			// does not give.
+			Company copy = new Company(CompanyId);
+			copy.m_Kind = m_Kind;
+			return copy;
 		}
 		public void RefreshData()
 		{

@@ -43,8 +43,8 @@ namespace Lanralin.Core
 
 		public void Execute()
 		{
-			// Returns at once; the thread sets DataTable and Error when it finishes, and callers
-			// must wait for that themselves.
+			// Returns at once; the thread sets DataTable and Error when it finishes and then hands
+			// them to the client's DataReceived.
 			Thread t = new Thread(ExecuteQuery);
 			t.Name = "LanralinDayQueryClient";
 			t.Start();
@@ -60,10 +60,14 @@ namespace Lanralin.Core
 			{
 				Error = err;
 				DataTable = null;
-				return;
 			}
-			Error = null;
-			DataTable = dt;
+			else
+			{
+				Error = null;
+				DataTable = dt;
+			}
+			if (m_Client != null)
+				m_Client.DataReceived(DataTable, Error);
 		}
 
 

@@ -120,7 +120,7 @@ namespace Lanralin.Core.Calculator
 
 		public SAItemReport GetSAItemReport(String userId, Item item, ReportSection repSection, PeriodKind periodKind)
 		{			
-			if (SADataProvider.Instance.InitStat == SADataProvider.InitilizeStat.NotInitialized)
+			if (SADataProvider.Instance.InitStat == SADataProvider.InitilizeStat.None)
 				SADataProvider.Instance.Initialize(CoreServ);
 			if (SADataProvider.Instance.InitStat != SADataProvider.InitilizeStat.Initialized)
 				return null;

@@ -1,0 +1,106 @@
+// Stand-in for the host's core server: an ICoreServer on an in-memory SQLite day database built from a
+// SQL script (such as stubs/day.sql). It grants no permission: the financial-data licence stays in force.
+using System;
+using System.Data;
+using System.IO;
+using Lanralin.Aix.DataProvider;
+using Microsoft.Data.Sqlite;
+
+namespace Lanralin
+{
+	public class SqliteCoreServer : ICoreServer
+	{
+		private SqliteConnection m_Connection;
+		/// <summary>
+		/// Queries come from timer threads at once; one connection serves them in turn.
+		/// </summary>
+		private object m_Lock = new object();
+
+		public SqliteCoreServer(string scriptPath)
+		{
+			m_Connection = new SqliteConnection("Data Source=:memory:");
+			m_Connection.Open();
+			using (SqliteCommand cmd = m_Connection.CreateCommand())
+			{
+				cmd.CommandText = File.ReadAllText(scriptPath);
+				cmd.ExecuteNonQuery();
+			}
+		}
+
+		public DataTable LanralinDayQuery(string query, out string err)
+		{
+			lock (m_Lock)
+			{
+				try
+				{
+					using (SqliteCommand cmd = m_Connection.CreateCommand())
+					{
+						cmd.CommandText = query;
+						using (SqliteDataReader reader = cmd.ExecuteReader())
+						{
+							DataTable dt = new DataTable();
+							dt.Load(reader);
+							err = "";
+							return dt;
+						}
+					}
+				}
+				catch (Exception ex)
+				{
+					err = ex.Message;
+					return null;
+				}
+			}
+		}
+
+		public object LanralinDayScalar(string query, out string err)
+		{
+			lock (m_Lock)
+			{
+				try
+				{
+					using (SqliteCommand cmd = m_Connection.CreateCommand())
+					{
+						cmd.CommandText = query;
+						object value = cmd.ExecuteScalar();
+						err = "";
+						return value;
+					}
+				}
+				catch (Exception ex)
+				{
+					err = ex.Message;
+					return null;
+				}
+			}
+		}
+
+		public object GetData(string userId, string symbol, string field, Context context)
+		{
+			lock (m_Lock)
+			{
+				using (SqliteCommand cmd = m_Connection.CreateCommand())
+				{
+					cmd.CommandText = "SELECT * FROM Items WHERE Symbol = $symbol";
+					cmd.Parameters.AddWithValue("$symbol", symbol);
+					using (SqliteDataReader reader = cmd.ExecuteReader())
+					{
+						if (!reader.Read())
+							return CoreResult.NotFound;
+						return reader[field];
+					}
+				}
+			}
+		}
+
+		public bool IsThubAllowPermission(int permission)
+		{
+			return false;
+		}
+
+		public int AceFinPerm
+		{
+			get { return 41; }
+		}
+	}
+}

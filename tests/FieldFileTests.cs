@@ -1,0 +1,88 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Xml;
+using Lanralin.Core;
+using Xunit;
+
+namespace Lanralin.Core.Tests
+{
+	public class FieldFileTests
+	{
+		private string m_Folder = Directory.CreateTempSubdirectory("fld").FullName;
+
+		/// <summary>
+		/// Writes a std.fld in code page 862 and loads it.
+		/// </summary>
+		private FldHierFile LoadFld(string text)
+		{
+			Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
+			string fileName = Path.Combine(m_Folder, "std.fld");
+			File.WriteAllText(fileName, text, Encoding.GetEncoding(862));
+			FldHierFile hierarchy = new FldHierFile();
+			hierarchy.LoadFromFldFile(fileName);
+			return hierarchy;
+		}
+
+		[Fact]
+		public void FieldLineGivesACaptionPerKind()
+		{
+			// Regular, real estate, investments, oil, bank, insurance; "*" means none.
+			string line = "Revenues|False|רווח EBITDA||*||נכסי בנק||True|True|True|IN_SALE|FMT_VAL|FMT_PERC";
+			DPField field = new DPField();
+			field.LoadFromTxtFileLine(line, true);
+			Assert.Equal("EBITDA רווח", field.GetCaption(ReportKind.Regular));
+			Assert.Equal("EBITDA רווח", field.GetCaption(ReportKind.RealEstate));
+			Assert.Equal("נכסי בנק", field.GetCaption(ReportKind.Bank));
+			Assert.Equal(new[] { ReportKind.Regular, ReportKind.RealEstate, ReportKind.Oil, ReportKind.Bank, ReportKind.Insurance }, field.GetAvailableReportKinds());
+			Assert.True(field.IsAccField);
+			Assert.Equal(FormatType.FMT_VAL, field.ValFmt);
+
+			DPField uncalculated = new DPField();
+			uncalculated.LoadFromTxtFileLine(line, false);
+			Assert.Equal(new[] { ReportKind.Regular, ReportKind.Bank }, uncalculated.GetAvailableReportKinds());
+
+			DPField bank = (DPField)field.Clone();
+			bank.CleanCaptionsExcept(ReportKind.Bank);
+			Assert.Equal("נכסי בנק", bank.Caption);
+			Assert.Throws<Exception>(() => bank.CleanCaptionsExcept(ReportKind.Bank));
+			DPField loaded = new DPField();
+			loaded.LoadFromElement(bank.GetXmlElement(new XmlDocument()));
+			Assert.Equal("Revenues", loaded.Symbol);
+			Assert.Equal("נכסי בנק", loaded.Caption);
+			Assert.True(loaded.IsBalField);
+			Assert.Equal(FormatType.FMT_PERC, loaded.PercFmt);
+		}
+
+		[Fact]
+		public void StdFldGivesTheViewsOfEachKindAndSection()
+		{
+			FldHierFile hierarchy = LoadFld("# remark\n[רנ:ןזאמ]\n^Total_balance;\n-^^Curr_asset;ףטוש שוכר\n^^^Inventory;\n[ר:ס\"הור]\n+^Revenues;\n");
+			ListOfFields balance = hierarchy.GetReportSectionFields(ReportKind.RealEstate, ReportSection.Balance);
+			Assert.Equal(new[] { "Total_balance", "Curr_asset", "Inventory" }, balance.Select(v => v.FieldName));
+			Assert.Equal(new[] { 1, 2, 3 }, balance.Select(v => v.Depth));
+			Assert.Equal(NodePosition.Open, balance[1].NodePosition);
+			Assert.Equal("רכוש שוטף", balance[1].CaptionOverrideValue);
+			Assert.Null(balance[0].CaptionOverrideValue);
+			Assert.Equal(new[] { ReportSection.Balance, ReportSection.ProfitAndLoss }, hierarchy.GetAvailableReportSections(ReportKind.Regular));
+			Assert.Equal(new[] { ReportSection.Balance }, hierarchy.GetAvailableReportSections(ReportKind.RealEstate));
+
+			string xml = Path.Combine(m_Folder, "FieldsHierarchy.xml");
+			hierarchy.SaveToXmlFile(xml);
+			FldHierFile loaded = new FldHierFile();
+			loaded.LoadFromXml(xml);
+			Assert.Equal("רכוש שוטף", loaded.GetReportSectionFields(ReportKind.RealEstate, ReportSection.Balance)[1].CaptionOverrideValue);
+			Assert.Equal(3, loaded.GetReportSectionFields(ReportKind.Regular, ReportSection.Balance)[2].Depth);
+			Assert.Equal(NodePosition.Close, loaded.GetReportSectionFields(ReportKind.Regular, ReportSection.ProfitAndLoss)[0].NodePosition);
+		}
+
+		[Fact]
+		public void BadlyFormedFieldFilesAreRefused()
+		{
+			Assert.Throws<Exception>(() => LoadFld("[ר:גבא]\n^Total_balance;\n"));
+			Assert.Throws<ArgumentException>(() => LoadFld("[ר:ןזאמ]\n^Total_balance\n"));
+			Assert.Throws<IndexOutOfRangeException>(() => new DPField().LoadFromTxtFileLine("Revenues|False|הכנסות", false));
+		}
+	}
+}
