@@ -35,6 +35,7 @@ namespace Lanralin.Example
 					Console.Write("  {0}:", row["title"]);
 					foreach (DataColumn col in report.Columns)
 					{
+						// The section's five fixed columns come first; a column per period follows.
 						if (col.Ordinal < 5)
 							continue;
 						double value = Lanralin.Misc.Misc.ConvertToDouble(row[col]);
