@@ -29,31 +29,26 @@ namespace Lanralin
 
 		public DataTable LanralinDayQuery(string query, out string err)
 		{
-			lock (m_Lock)
+			return Run(query, cmd =>
 			{
-				try
+				using (SqliteDataReader reader = cmd.ExecuteReader())
 				{
-					using (SqliteCommand cmd = m_Connection.CreateCommand())
-					{
-						cmd.CommandText = query;
-						using (SqliteDataReader reader = cmd.ExecuteReader())
-						{
-							DataTable dt = new DataTable();
-							dt.Load(reader);
-							err = "";
-							return dt;
-						}
-					}
+					DataTable dt = new DataTable();
+					dt.Load(reader);
+					return dt;
 				}
-				catch (Exception ex)
-				{
-					err = ex.Message;
-					return null;
-				}
-			}
+			}, out err);
 		}
 
 		public object LanralinDayScalar(string query, out string err)
+		{
+			return Run(query, cmd => cmd.ExecuteScalar(), out err);
+		}
+
+		/// <summary>
+		/// Runs a query in turn with the others: what read gives, or null and the error's text.
+		/// </summary>
+		private T Run<T>(string query, Func<SqliteCommand, T> read, out string err) where T : class
 		{
 			lock (m_Lock)
 			{
@@ -62,9 +57,9 @@ namespace Lanralin
 					using (SqliteCommand cmd = m_Connection.CreateCommand())
 					{
 						cmd.CommandText = query;
-						object value = cmd.ExecuteScalar();
+						T result = read(cmd);
 						err = "";
-						return value;
+						return result;
 					}
 				}
 				catch (Exception ex)
