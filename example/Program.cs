@@ -14,11 +14,17 @@ namespace Lanralin.Example
 	/// </summary>
 	public static class Program
 	{
-		public static void Main(string[] args)
+		public static int Main(string[] args)
 		{
 			string pattern = args.Length > 1 ? args[1] : ".*";
-			ReportSection section = SaConvert.StringReportSection(args.Length > 2 ? args[2] : "Balance");
-			PeriodKind period = (PeriodKind)Enum.Parse(typeof(PeriodKind), args.Length > 3 ? args[3] : "Accumulated");
+			string sectionName = args.Length > 2 ? args[2] : "Balance";
+			string periodName = args.Length > 3 ? args[3] : "Accumulated";
+			ReportSection section = SaConvert.StringReportSection(sectionName);
+			if (section == ReportSection.Undefined)
+				return Refuse("section", sectionName, Array.FindAll(Enum.GetNames(typeof(ReportSection)), name => name != "Undefined"));
+			if (!Enum.IsDefined(typeof(PeriodKind), periodName))
+				return Refuse("period", periodName, Enum.GetNames(typeof(PeriodKind)));
+			PeriodKind period = (PeriodKind)Enum.Parse(typeof(PeriodKind), periodName);
 
 			SqliteCoreServer server = new SqliteCoreServer(args[0]);
 			SADataProvider.Instance.Initialize(server);
@@ -54,6 +60,16 @@ namespace Lanralin.Example
 				string symbol = item["Symbol"].ToString();
 				Console.WriteLine("  {0}: financial-data permission {1}", symbol, calc.IsSuitableForItem("", "balance", new Item(symbol)) ? "granted" : "refused");
 			}
+			return 0;
+		}
+
+		/// <summary>
+		/// Prints the one line that refuses an unknown name, and gives the exit code.
+		/// </summary>
+		private static int Refuse(string what, string given, string[] taken)
+		{
+			Console.WriteLine("Unknown {0} \"{1}\"; take one of: {2}", what, given, string.Join(", ", taken));
+			return 1;
 		}
 	}
 }

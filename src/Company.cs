@@ -102,7 +102,7 @@ namespace Lanralin.Core
 			else
 				r = new Regex(searchPattern, RegexOptions.IgnoreCase | RegexOptions.Compiled);
 			bool name = ((searchOptions & CompanySearchOptions.SearchName) != 0);
-			bool fullName = ((searchOptions & CompanySearchOptions.SearchName) != 0);
+			bool fullName = ((searchOptions & CompanySearchOptions.SearchFullName) != 0);
 			foreach (Company c in m_Companies.Values)
 			{
 				// Each company is added at most once, even when both its name and its full name

@@ -9,10 +9,10 @@ namespace Lanralin.Core
         CaseSensitive     = 0x0001,
         SearchName        = 0x0002,
         /// <summary>
-        /// SearchFullName and Default share the SearchName bit, so they cannot be told apart.
+        /// Searches the full name; Default searches both the name and the full name.
         /// </summary>
-        SearchFullName    = SearchName,
-        Default           = SearchName,
+        SearchFullName    = 0x0004,
+        Default           = SearchName | SearchFullName,
         All               = 0xFFFF,
     }
 }

@@ -12,8 +12,7 @@ namespace Lanralin.Core
 		/// </summary>
 		private Dictionary<string, DPField> m_Fields = new Dictionary<string, DPField>();
 		/// <summary>
-		/// Never cleared by either load method, unlike m_Fields, so a second load adds a second set
-		/// of every field to the section lists.
+		/// The fields grouped by report section: started anew by each load method, like m_Fields.
 		/// </summary>
 		private ReportSectionDPFieldDictionary m_ReportSecionFields = new ReportSectionDPFieldDictionary();
 		public FldFile()
@@ -24,6 +23,7 @@ namespace Lanralin.Core
 		{
 			System.IO.StreamReader file = new System.IO.StreamReader(saFieldsFileName, Encoding.GetEncoding(Hebrew.OemCodePage));
 			m_Fields = new Dictionary<string, DPField>();
+			m_ReportSecionFields = new ReportSectionDPFieldDictionary();
 			while (!file.EndOfStream)
 			{ // read the file
 				string l = Lanralin.Hebrew.L2P(file.ReadLine(), false);
@@ -67,6 +67,7 @@ namespace Lanralin.Core
 		public void LoadFromXml(string fileName)
 		{
 			m_Fields = new Dictionary<string, DPField>();
+			m_ReportSecionFields = new ReportSectionDPFieldDictionary();
 			XmlDocument doc = new XmlDocument();
 			// Stops external resources from being fetched while the file loads.
 			doc.XmlResolver = null;

@@ -271,8 +271,8 @@ namespace Lanralin.Core
 		}
 		public void LoadFromXml(string xmlFileName)
 		{
-			// Replaces all earlier content; a section with no FieldView elements is not added, so
-			// it is missing after a reload.
+			// Replaces all earlier content; every kind and section is added, even one with no
+			// FieldView elements.
 			m_Reports = new ReportKindDictionary();
 			XmlDocument doc = new XmlDocument();
 			// Stops external resources from being fetched while the file loads.
@@ -283,18 +283,18 @@ namespace Lanralin.Core
 			foreach (XmlNode reportKind in nodeList)
 			{
 				ReportKind rk = (ReportKind)Enum.Parse(typeof(ReportKind), reportKind.Attributes["Name"].Value);
+				if (!m_Reports.ContainsKey(rk))
+					m_Reports.Add(rk, new ReportSectionDictionary());
 				XmlNodeList reportSectionList = reportKind.SelectNodes("ReportSection");
 				foreach (XmlNode reportSection in reportSectionList)
 				{
 					ReportSection rs = (ReportSection)Enum.Parse(typeof(ReportSection), reportSection.Attributes["Name"].Value);
+					if (!m_Reports[rk].ContainsKey(rs))
+						m_Reports[rk].Add(rs, new ListOfFields());
 					XmlNodeList fieldViewList = reportSection.SelectNodes("FieldView");
 					foreach (XmlNode fview in fieldViewList)
 					{
 						FieldView fv = new FieldView((XmlElement)fview);
-						if (!m_Reports.ContainsKey(rk))
-							m_Reports.Add(rk, new ReportSectionDictionary());
-						if (!m_Reports[rk].ContainsKey(rs))
-							m_Reports[rk].Add(rs, new ListOfFields());
 						m_Reports[rk][rs].Add(fv);
 					}
 				}

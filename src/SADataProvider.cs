@@ -104,7 +104,7 @@ namespace Lanralin.Core
             }
         }
 
-        private void Refresh()
+        internal void Refresh()
         {
             Lanralin.Logger.WriteVerbose("Refreshing Super-Analyst Data provider");
 

@@ -6,7 +6,8 @@ CREATE TABLE Client_Acompany (ID INTEGER PRIMARY KEY, Name TEXT, FullName TEXT, 
 INSERT INTO Client_Acompany VALUES
   (1, 'Delta Tech', 'Delta Technologies Ltd', 1, 520, 'ר'),
   (2, 'Migdal Build', 'Migdal Buildings Ltd', 2, 610, 'נ'),
-  (3, 'Orion Holdings', 'Orion Holdings Ltd', 1, 700, 'ר');
+  (3, 'Orion Holdings', 'Orion Holdings Ltd', 1, 700, 'ר'),
+  (4, 'Shaked Invest', 'Shaked Investments Ltd', 1, 800, 'ש');
 CREATE TABLE client_aqtrindx (Qtr INTEGER, Qtr_date TEXT, Cpi REAL, Dollar_rate REAL, CAD_rate REAL);
 INSERT INTO client_aqtrindx VALUES
   (160, '31/03/2020', 100.0, 3.4, 2.6),
@@ -29,6 +30,8 @@ INSERT INTO vClient_abaln VALUES
   (1, 166, '30/09/2021', 'תקינה IFRS', 'ר', 'NIS', '15/09/2021', 2050, 1020, 510, 260, 180, 60, 360, 1120, 420, 20, 500, 300, 200, 100, 16, 84, 67, 3, 130, -15, 3600),
   (1, 167, '31/12/2021', 'מוזן חלקית', 'ר', 'NIS', '15/12/2021', 2100, NULL, NULL, NULL, NULL, NULL, NULL, 1140, NULL, NULL, 700, NULL, NULL, NULL, NULL, NULL, 90, NULL, NULL, NULL, 3700),
   (2, 164, '31/03/2021', '', 'נ', 'NIS', '15/03/2021', 5000, 1200, 800, NULL, 100, 40, 400, 2500, 1700, 0, 300, 180, 120, 90, 30, 60, 48, 0, 70, 0, 4200),
-  (2, 165, '30/06/2021', '', 'נ', 'NIS', '15/06/2021', 5200, 1300, 820, NULL, 110, 45, 420, 2560, 1820, 0, 620, 370, 250, 190, 62, 128, 100, 0, 150, -40, 4400);
+  (2, 165, '30/06/2021', '', 'נ', 'NIS', '15/06/2021', 5200, 1300, 820, NULL, 110, 45, 420, 2560, 1820, 0, 620, 370, 250, 190, 62, 128, 100, 0, 150, -40, 4400),
+  (4, 164, '31/03/2021', '', 'ש', 'NIS', '15/03/2021', 900, 300, 100, NULL, 20, 10, 250, 600, 200, 0, 40, 0, 40, 30, 5, 25, 20, 6, 15, 0, 700),
+  (4, 165, '30/06/2021', '', 'ש', 'NIS', '15/06/2021', 950, 320, 110, NULL, 25, 10, 270, 620, 220, 0, 85, 0, 85, 65, 10, 55, 44, 12, 35, -10, 760);
 CREATE TABLE Items (Symbol TEXT PRIMARY KEY, issuer_num REAL);
-INSERT INTO Items VALUES ('DLTA', 520), ('MGDL', 610), ('ORIN', 700), ('GHST', 999);
+INSERT INTO Items VALUES ('DLTA', 520), ('MGDL', 610), ('ORIN', 700), ('SHKD', 800), ('GHST', 999);

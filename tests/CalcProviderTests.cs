@@ -77,13 +77,24 @@ namespace Lanralin.Core.Tests
 		public void NewDayClearsBothCaches()
 		{
 			SACalcProvider calc = m_Fixture.Calc;
-			m_Fixture.Ask("DLTA", "fincname");
+			string err;
+			Assert.Equal(320.0, m_Fixture.Ask("DLTA", "finrevenues", "a", "06/21"));
 			calc.OnNotification("another message");
 			Assert.DoesNotContain("Values=0", calc.CachedMemoryString());
-			calc.OnNotification(CoreResult.newAocdayDbNotify.ToString());
-			Assert.EndsWith("Values=0 SADataItems=0 ReportKindDic=0", calc.CachedMemoryString());
-			Assert.Equal(CoreResult.NotInCache, calc.GetData("", new Item("DLTA"), "fincname", new Lanralin.Aix.DataProvider.ParamsValues()));
-			Assert.Equal("Delta Tech", m_Fixture.Ask("DLTA", "fincname"));
+			m_Fixture.Server.LanralinDayQuery("UPDATE vClient_abaln SET Revenues = 330 WHERE ID = 1 AND Qtr = 165", out err);
+			try
+			{
+				calc.OnNotification(CoreResult.newAocdayDbNotify.ToString());
+				Assert.EndsWith("Values=0 SADataItems=0 ReportKindDic=0", calc.CachedMemoryString());
+				Assert.Equal(CoreResult.NotInCache, calc.GetData("", new Item("DLTA"), "fincname", new Lanralin.Aix.DataProvider.ParamsValues()));
+				Assert.Equal("Delta Tech", m_Fixture.Ask("DLTA", "fincname"));
+				Assert.Equal(330.0, m_Fixture.Ask("DLTA", "finrevenues", "a", "06/21"));
+			}
+			finally
+			{
+				m_Fixture.Server.LanralinDayQuery("UPDATE vClient_abaln SET Revenues = 320 WHERE ID = 1 AND Qtr = 165", out err);
+				calc.OnNotification(CoreResult.newAocdayDbNotify.ToString());
+			}
 		}
 
 		[Fact]

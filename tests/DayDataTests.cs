@@ -22,10 +22,10 @@ namespace Lanralin.Core.Tests
 		public void InitializeLoadsTheDayTablesAndTellsItsListeners()
 		{
 			Assert.True(m_Provider.Initialized);
-			Assert.Equal(3, m_Provider.CompaniesTable.Rows.Count);
+			Assert.Equal(4, m_Provider.CompaniesTable.Rows.Count);
 			Assert.Equal(2, m_Provider.Branches.Count);
 			Assert.Equal(0, m_Fixture.CompaniesBeforeLoad);
-			Assert.Equal(3, CompaniesManager.Instance.Search(".*", CompanySearchOptions.Default).Count);
+			Assert.Equal(4, CompaniesManager.Instance.Search(".*", CompanySearchOptions.Default).Count);
 			QuarterLinkAssets assets = m_Provider.GetQuarterLinkAssets(new DateTime(2021, 6, 30));
 			Assert.Equal(165, assets.Quarter);
 			Assert.Equal(102.5, assets.Cpi);
@@ -73,6 +73,9 @@ namespace Lanralin.Core.Tests
 			Assert.Empty(companies.Search("^delta", CompanySearchOptions.SearchName | CompanySearchOptions.CaseSensitive));
 			Assert.Equal(new[] { "Migdal Build" }, companies.Search("Buildings", CompanySearchOptions.Default).Select(c => c.Name));
 			Assert.Empty(companies.Search("Delta", CompanySearchOptions.None));
+			Assert.Empty(companies.Search("Buildings", CompanySearchOptions.SearchName));
+			Assert.Empty(companies.Search("Build$", CompanySearchOptions.SearchFullName));
+			Assert.Equal(new[] { "Migdal Build" }, companies.Search("Build$", CompanySearchOptions.Default).Select(c => c.Name));
 		}
 
 		[Fact]

@@ -1,13 +1,17 @@
 using System;
+using System.Data;
 using System.IO;
 using System.Linq;
 using System.Text;
 using System.Xml;
+using Lanralin;
+using Lanralin.Misc;
 using Lanralin.Core;
 using Xunit;
 
 namespace Lanralin.Core.Tests
 {
+	[Collection("day")]
 	public class FieldFileTests
 	{
 		private string m_Folder = Directory.CreateTempSubdirectory("fld").FullName;
@@ -58,7 +62,7 @@ namespace Lanralin.Core.Tests
 		[Fact]
 		public void StdFldGivesTheViewsOfEachKindAndSection()
 		{
-			FldHierFile hierarchy = LoadFld("# remark\n[רנ:ןזאמ]\n^Total_balance;\n-^^Curr_asset;ףטוש שוכר\n^^^Inventory;\n[ר:ס\"הור]\n+^Revenues;\n");
+			FldHierFile hierarchy = LoadFld("# remark\n[רנ:ןזאמ]\n^Total_balance;\n-^^Curr_asset;ףטוש שוכר\n^^^Inventory;\n[ר:ס\"הור]\n+^Revenues;\n[ט:םיסחי]\n");
 			ListOfFields balance = hierarchy.GetReportSectionFields(ReportKind.RealEstate, ReportSection.Balance);
 			Assert.Equal(new[] { "Total_balance", "Curr_asset", "Inventory" }, balance.Select(v => v.FieldName));
 			Assert.Equal(new[] { 1, 2, 3 }, balance.Select(v => v.Depth));
@@ -75,6 +79,28 @@ namespace Lanralin.Core.Tests
 			Assert.Equal("רכוש שוטף", loaded.GetReportSectionFields(ReportKind.RealEstate, ReportSection.Balance)[1].CaptionOverrideValue);
 			Assert.Equal(3, loaded.GetReportSectionFields(ReportKind.Regular, ReportSection.Balance)[2].Depth);
 			Assert.Equal(NodePosition.Close, loaded.GetReportSectionFields(ReportKind.Regular, ReportSection.ProfitAndLoss)[0].NodePosition);
+			Assert.Equal(hierarchy.GetAvailableReportSections(ReportKind.Insurance), loaded.GetAvailableReportSections(ReportKind.Insurance));
+
+			// A second load of the field file, after a failed try, lists each field once.
+			string appData = AceFile.Instance.AceAppData;
+			string folder = Path.Combine(m_Folder, "SuperAnalyst");
+			Directory.CreateDirectory(folder);
+			File.Copy(Path.Combine(appData, "SuperAnalyst", "SAFields.xml"), Path.Combine(folder, "SAFields.xml"));
+			ReportBuilder builder = new ReportBuilder();
+			try
+			{
+				AceFile.Instance.AceAppData = m_Folder;
+				Assert.Throws<AceException>(() => builder.Initialize());
+				File.Copy(Path.Combine(appData, "SuperAnalyst", "FieldsHierarchy.xml"), Path.Combine(folder, "FieldsHierarchy.xml"));
+				builder.Initialize();
+			}
+			finally
+			{
+				AceFile.Instance.AceAppData = appData;
+			}
+			DataTable dayBalance = SADataProvider.Instance.GetCompanyBalanceTable(1);
+			Assert.Equal(SADataProvider.Instance.RepBuilder.GetReportSectionTable(ReportSection.Balance, dayBalance).Rows.Cast<DataRow>().Select(r => r["fieldSymbol"]),
+				builder.GetReportSectionTable(ReportSection.Balance, dayBalance).Rows.Cast<DataRow>().Select(r => r["fieldSymbol"]));
 		}
 
 		[Fact]

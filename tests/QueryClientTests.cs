@@ -39,11 +39,11 @@ namespace Lanralin.Core.Tests
 		public void StaticQueriesRunOnTheCallingThread()
 		{
 			string err;
-			Assert.Equal(4, LanralinDayQueryClient.ExecuteQuery(m_Server, "SELECT * FROM Items", out err).Rows.Count);
+			Assert.Equal(5, LanralinDayQueryClient.ExecuteQuery(m_Server, "SELECT * FROM Items", out err).Rows.Count);
 			Assert.Null(err);
 			Assert.Null(LanralinDayQueryClient.ExecuteQuery(m_Server, "SELECT * FROM NoSuchTable", out err));
 			Assert.Contains("NoSuchTable", err);
-			Assert.Equal(3L, LanralinDayQueryClient.ExecuteScalar(m_Server, "SELECT COUNT(*) FROM Client_Acompany", out err));
+			Assert.Equal(4L, LanralinDayQueryClient.ExecuteScalar(m_Server, "SELECT COUNT(*) FROM Client_Acompany", out err));
 		}
 	}
 }

@@ -80,6 +80,10 @@ namespace Lanralin.Core.Tests
 			DataTable realEstate = m_Provider.RepBuilder.GetReportSection(ReportSection.Balance, m_Provider.GetCompanyBalanceTable(2));
 			Assert.Equal("סך הנכסים", realEstate.Rows[0]["title"]);
 			Assert.DoesNotContain(realEstate.Rows.Cast<DataRow>(), r => (string)r["fieldSymbol"] == "inventory");
+			Assert.Equal(6, m_Provider.GetAvailableReportSections(4).Count);
+			DataTable investments = m_Provider.RepBuilder.GetReportSection(ReportSection.Balance, m_Provider.GetCompanyBalanceTable(4));
+			Assert.Equal(new[] { "total_balance", "curr_asset", "curr_liability" }, investments.Rows.Cast<DataRow>().Take(3).Select(r => (string)r["fieldSymbol"]));
+			Assert.Equal("950", investments.Rows[0]["06/21"]);
 			DataTable none = m_Provider.RepBuilder.GetReportSection(ReportSection.Balance, m_Provider.GetCompanyBalanceTable(3));
 			Assert.Equal(0, none.Rows.Count);
 			Assert.Equal(6, none.Columns.Count);

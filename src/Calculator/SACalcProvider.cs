@@ -536,11 +536,12 @@ namespace Lanralin.Core.Calculator
 		
 		public override void OnNotification(string msg)
 		{
-			// A new database day clears both the field cache and the loaded reports, so stale
-			// figures are not served.
+			// A new database day clears the field cache, reloads the day data and clears the loaded
+			// reports, so stale figures are not served.
 			if (msg == CoreResult.newAocdayDbNotify.ToString())
 			{
 				ClearCache();
+				SADataProvider.Instance.Refresh();
 				SAItemDataManager.Instance.Cleanup();
 			}
 			base.OnNotification(msg);
