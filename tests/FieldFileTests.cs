@@ -21,9 +21,8 @@ namespace Lanralin.Core.Tests
 		/// </summary>
 		private FldHierFile LoadFld(string text)
 		{
-			Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
 			string fileName = Path.Combine(m_Folder, "std.fld");
-			File.WriteAllText(fileName, text, Encoding.GetEncoding(862));
+			File.WriteAllText(fileName, text, Encoding.GetEncoding(Hebrew.OemCodePage));
 			FldHierFile hierarchy = new FldHierFile();
 			hierarchy.LoadFromFldFile(fileName);
 			return hierarchy;
