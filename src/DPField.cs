@@ -205,10 +205,10 @@ namespace Lanralin.Core
 			this.Init();
 			fieldStrRepresentation = Lanralin.Hebrew.L2P(fieldStrRepresentation, false);
 			string[] result = fieldStrRepresentation.Split(new Char[] { '|' });
-			if (result.Length < 1)
+			if (result.Length < 14)
 				throw new ArgumentException("error - the field representation string is not formatted well.", "fieldStrRepresentation");
 			// Columns 2 to 7 are the six captions, and they get the extra conversion the other
-			// columns do not; a line needs at least 14 columns, or the indexing below throws.
+			// columns do not; a line needs at least 14 columns, as checked above.
 			for (int i = 2; i < 8; i++)
 				result[i] = Hebrew.L2P(result[i], true);
 			m_DBField = result[0].Trim();

@@ -21,7 +21,7 @@ namespace Lanralin.Core
 
 		public void LoadFromTxtFile(string saFieldsFileName, bool calculateCaptions)
 		{
-			System.IO.StreamReader file = new System.IO.StreamReader(saFieldsFileName, Encoding.GetEncoding(Hebrew.OemCodePage));
+			using System.IO.StreamReader file = new System.IO.StreamReader(saFieldsFileName, Encoding.GetEncoding(Hebrew.OemCodePage));
 			m_Fields = new Dictionary<string, DPField>();
 			m_ReportSecionFields = new ReportSectionDPFieldDictionary();
 			while (!file.EndOfStream)

@@ -169,7 +169,7 @@ namespace Lanralin.Core
 
 		public void LoadFromFldFile(string fileName)
 		{
-			System.IO.StreamReader fldFile = new System.IO.StreamReader(fileName, Encoding.GetEncoding(Hebrew.OemCodePage));
+			using System.IO.StreamReader fldFile = new System.IO.StreamReader(fileName, Encoding.GetEncoding(Hebrew.OemCodePage));
 			ReportSection currentRS = ReportSection.Undefined;
 			List<ReportKind> currentRKs = new List<ReportKind>();
 			while (!fldFile.EndOfStream)
@@ -220,7 +220,7 @@ namespace Lanralin.Core
 					}
 				}
 			}
-			// Not in a finally block, so a parse error leaves the file open.
+			// A parse error closes the file too, as the using declaration disposes it.
 			fldFile.Close();
 		}
 		/// <summary>

@@ -70,8 +70,10 @@ namespace Lanralin.Core
         /// <returns></returns>
         public List<ReportSection> GetAvailableReportSections(DataTable curCompABalTable)
         {
-            // Reads Rows[0] without checking, so an empty balance table throws here. char.Parse
-            // also throws unless Comp_kind is exactly one character.
+            // An empty balance table has no kind and no sections. char.Parse throws unless
+            // Comp_kind is exactly one character.
+            if (curCompABalTable.Rows.Count < 1)
+                return new List<ReportSection>();
             var repKind = SaConvert.ToReportKind(char.Parse(curCompABalTable.Rows[0]["Comp_kind"].ToString()));
             return m_ReportFieldsHierarchy.GetAvailableReportSections(repKind);
         }

@@ -183,10 +183,9 @@ namespace Lanralin.Core
                     this.QuarterLinkAssets.Add(qtrDate, qlass);                    
                 }
 
-                // The last row's Qtr becomes the system's last quarter, which relies on the order
-                // the server returns the rows in. An empty table throws here and the exception is
-                // logged.
-                if (int.TryParse(dataTable.Rows[dataTable.Rows.Count - 1]["Qtr"].ToString(), out int sysLastQ))
+                // The highest Qtr becomes the system's last quarter, whatever order the server
+                // returns the rows in. An empty table leaves it as it was.
+                if (int.TryParse(dataTable.Compute("MAX(Qtr)", "").ToString(), out int sysLastQ))
                 {
                     this.SysLastQuarter = sysLastQ;
                 }
@@ -507,10 +506,9 @@ namespace Lanralin.Core
         internal DateTime GetCpiDate(int companyId)
         {
             DataTable companyBalanceTable = GetCompanyBalanceTable(companyId);
-            if (companyBalanceTable == null)
+            if (companyBalanceTable == null || companyBalanceTable.Rows.Count == 0)
                 return DateTime.MinValue;
 
-            // Unlike the currency lookup, an empty table is not caught here and Rows[0] throws.
             if (!Lanralin.DateTimeParser.TryParseExact(companyBalanceTable.Rows[0]["Date_CPI"].ToString(), out DateTime date))
             {
                 date = DateTime.MinValue;
@@ -523,7 +521,7 @@ namespace Lanralin.Core
         internal DateTime GetBalDate(int companyId)
         {
             DataTable companyBalanceTable = GetCompanyBalanceTable(companyId);
-            if (companyBalanceTable == null)
+            if (companyBalanceTable == null || companyBalanceTable.Rows.Count == 0)
                 return DateTime.MinValue;
 
             if (!Lanralin.DateTimeParser.TryParseExact(companyBalanceTable.Rows[0]["Date_balance"].ToString(), out DateTime date))
@@ -645,16 +643,18 @@ namespace Lanralin.Core
         }
 
         /// <summary>
-        /// Lazy creation without a lock, so concurrent first access can create more than one
-        /// instance.
+        /// Lazy creation under a lock, so concurrent first access creates one instance.
         /// </summary>
         public static SADataProvider Instance
         {
             get
             {
-                if (m_Instance == null)
+                lock (m_SyncLock)
                 {
-                    m_Instance = new SADataProvider();
+                    if (m_Instance == null)
+                    {
+                        m_Instance = new SADataProvider();
+                    }
                 }
 
                 return m_Instance;

@@ -19,8 +19,8 @@ namespace Lanralin.Core
 		static private Formatter		m_Perc1DigitFmt	    = new Formatter("+0.#%;-0.#%;#");
 		static private Formatter		m_Perc2DigitsFmt    = new Formatter("+0.##%;-0.##%;#");
 		static private Formatter		m_Perc2DigitsNFmt   = new Formatter("+0.00%;-0.00%;#");
-		static private Formatter		m_ValSignFmt	    = new Formatter("#,0.##;-#,0.##;#");
-		static private Formatter		m_Val1DigitSignFmt  = new Formatter("#,0.##;-#,0.##;#");
+		static private Formatter		m_ValSignFmt	    = new Formatter("+#,0.##;-#,0.##;#");
+		static private Formatter		m_Val1DigitSignFmt  = new Formatter("+#,0.#;-#,0.#;#");
 		static private Formatter		m_StringFmt		    = new Formatter("");
 		static private Formatter		m_DateFmt		    = new Formatter("dd-MM-yy");
 

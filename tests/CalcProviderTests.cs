@@ -18,6 +18,11 @@ namespace Lanralin.Core.Tests
 		public void DefaultGroupGivesTheCompanyDescriptors()
 		{
 			Assert.Contains("Fields=58", m_Fixture.Calc.CachedMemoryString());
+			// A second load meets every database field again and keeps the first definition.
+			m_Fixture.Calc.Initialize(m_Fixture.Server);
+			Assert.Contains("Fields=58", m_Fixture.Calc.CachedMemoryString());
+			// The default group takes no params, so its parameterless form is served.
+			Assert.Equal("Shaked Invest", m_Fixture.Ask("SHKD", "_fincname"));
 			Assert.Equal("Delta Tech", m_Fixture.Ask("DLTA", "fincname"));
 			Assert.Equal("Delta Technologies Ltd", m_Fixture.Ask("DLTA", "fincfullname"));
 			Assert.Equal(1, m_Fixture.Ask("DLTA", "finccompnum"));

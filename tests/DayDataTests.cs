@@ -103,6 +103,7 @@ namespace Lanralin.Core.Tests
 			Assert.Equal(ReportKind.Undefined, m_Provider.GetReportKind(3));
 			Assert.Equal(6, m_Provider.GetAvailableReportSections(1).Count);
 			Assert.Null(m_Provider.GetAvailableReportSections(3));
+			Assert.Empty(m_Provider.RepBuilder.GetAvailableReportSections(m_Provider.GetCompanyBalanceTable(3)));
 			Assert.Empty(m_Provider.GetAvailableReportSections(99));
 		}
 	}

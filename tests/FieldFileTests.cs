@@ -107,7 +107,7 @@ namespace Lanralin.Core.Tests
 		{
 			Assert.Throws<Exception>(() => LoadFld("[ר:גבא]\n^Total_balance;\n"));
 			Assert.Throws<ArgumentException>(() => LoadFld("[ר:ןזאמ]\n^Total_balance\n"));
-			Assert.Throws<IndexOutOfRangeException>(() => new DPField().LoadFromTxtFileLine("Revenues|False|הכנסות", false));
+			Assert.Throws<ArgumentException>(() => new DPField().LoadFromTxtFileLine("Revenues|False|הכנסות", false));
 		}
 	}
 }

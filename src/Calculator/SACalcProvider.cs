@@ -141,8 +141,9 @@ namespace Lanralin.Core.Calculator
 			SAItemReport	saireport,
 			bool			fullReport)
 		{	
-			// Parameterless requests are allowed only for the "prelude" group.
-			if (parmless && fieldsGroup != "prelude")
+			// Parameterless requests are allowed only for the "default" group, which takes no
+			// parameters.
+			if (parmless && fieldsGroup != "default")
 				return "!error!UND!Bad Underscore field";
 
 			Object val = CoreResult.NotAvailable;
@@ -339,10 +340,13 @@ namespace Lanralin.Core.Calculator
 					return false;
 				return true;
 			}
-			// Month and year such as "06/15", "06-2015" or "06.15" give the month's last day.
+			// Month and year such as "06/15", "06-2015" or "06.15" give the month's last day; a
+			// month outside 1 to 12 gives no date.
 			if (findate == (rx)@"^(\d\d)[-\./](\d\d(\d\d)?)$")
 			{
 				Int32 M = Int32.Parse(rx.D1);
+				if (M < 1 || M > 12)
+					return false;
 				Int32 y = Int32.Parse(rx.D2);
 				balanceDate = GetDateTime(M, y);
 				return true;
@@ -464,9 +468,9 @@ namespace Lanralin.Core.Calculator
 			String grp = section;
 			String symbolDB = dpfld.DBField.FastToLower();
 			String symbol   = dpfld.Symbol.FastToLower();
-			// Dictionary.Add throws if the same database field arrives twice, even when the symbol
-			// is later ignored as a duplicate.
-			DBFieldToSymbol.Add(symbolDB, symbol);
+			// The first section to list a database field keeps its symbol; a repeat is ignored
+			// below as a duplicate.
+			DBFieldToSymbol.TryAdd(symbolDB, symbol);
 			symbol = m_FldPrefix + symbol;
 			// The first section to define a symbol keeps it; later sections' copies are dropped.
 			if (IsFldExist(symbol))
