@@ -325,7 +325,7 @@ namespace Lanralin.Core
                                 {
                                     var curVal = Lanralin.Misc.Misc.ConvertToDouble(r[col.ColumnName]);
                                     var prevVal = Lanralin.Misc.Misc.ConvertToDouble(r[prevMonthCol]);
-                                    var calcVal = (object)"";
+                                    object calcVal = "";
                                     // If either value doesn't convert to a number, the cell is
                                     // left as an empty string instead of NaN.
                                     if (!double.IsNaN(curVal) && !double.IsNaN(prevVal))
@@ -458,10 +458,9 @@ namespace Lanralin.Core
             rowNameToIndex = new Dictionary<string, int>();
             // Each balance column becomes one result row, i.e. the input is transposed. Columns
             // unknown to SAFields, and Date_balance itself, produce no row.
-            var tbl1 = curCompABalTable; 
-            if( tbl1 != null)
+            if( curCompABalTable != null)
             {
-                foreach (DataColumn col in tbl1.Columns)
+                foreach (DataColumn col in curCompABalTable.Columns)
                 {
                     var newRow = resTbl.NewRow();
                     var sym = col.ColumnName;
@@ -483,15 +482,14 @@ namespace Lanralin.Core
                     }
 
 
-                    foreach (DataRow r in tbl1.Rows)
+                    foreach (DataRow r in curCompABalTable.Rows)
                     {
                         try
                         {
                             DateTime tmpdate;
                             if (!DateTimeParser.TryParseExact(r["Date_balance"].ToString(), out tmpdate))
                                 continue;
-                            object val = "";
-                            val = r[sym];
+                            object val = r[sym];
                             newRow[tmpdate.ToString("MM/yy")] = val;
                         }
                         catch (Exception)

@@ -393,8 +393,7 @@ namespace Lanralin.Core
                 return null;
             }
 
-            List<ReportSection> availableReportSections = RepBuilder.GetAvailableReportSections(companyABalanceTable);
-            return availableReportSections;
+            return RepBuilder.GetAvailableReportSections(companyABalanceTable);
         }
 
         public ReportKind GetReportKind(int companyId)
@@ -586,9 +585,7 @@ namespace Lanralin.Core
                     return -1;
                 }
 
-                string text = rows[0]["ID"].ToString();
-                int result;
-                if (!int.TryParse(text, out result))
+                if (!int.TryParse(rows[0]["ID"].ToString(), out int result))
                 {
                     return -1;
                 }

@@ -40,7 +40,7 @@ namespace Lanralin.Core
 				return m_DefaultValFmt.ToString(value, typeof(Double), 80);
 			if (value is String)
 				return m_StringFmt.ToString(value, typeof(String), 80);
-			return ((Object)value).ToString();
+			return value.ToString();
 		}
 		private static Object m_DictionaryLock = new object();
 		#region class properties

@@ -167,8 +167,7 @@ namespace Lanralin.Core
             int month = ((quarter % 4) + 1) * 3;
             // March and December end on the 31st; June and September end on the 30th.
             int day = (month == 3 || month == 12) ? 31 : 30;
-            DateTime dt = new DateTime(year, month, day);
-            return dt;
+            return new DateTime(year, month, day);
         }
     }
 }

@@ -406,14 +406,14 @@ namespace Lanralin.Core.Calculator
 			if (!SADataProvider.Instance.RepBuilder.Initialized)
 				SADataProvider.Instance.RepBuilder.Initialize();
 			
-			ReportSectionDPFieldDictionary    rsfDictionary  = (SADataProvider.Instance.RepBuilder.ReportFields).ReportSecionFields;
+			ReportSectionDPFieldDictionary    rsfDictionary  = SADataProvider.Instance.RepBuilder.ReportFields.ReportSecionFields;
 			foreach(ReportSection rsection in rsfDictionary.Keys)
 			{
 				// The Undefined section is skipped so it never becomes a field group.
 				if (rsection == ReportSection.Undefined)
 					continue;
 				DPFieldList dpfldList = rsfDictionary[rsection];
-				String section = ((String) rsection.ToString()).FastToLower();
+				String section = rsection.ToString().FastToLower();
 				for (Int32 i = 0; i < dpfldList.Count; i++)
 					DefineDPField(dpfldList[i], section);
 			}
@@ -422,8 +422,8 @@ namespace Lanralin.Core.Calculator
 		{
 			if (rs == ReportSection.Undefined)
 				return;
-			String section = ((String) rs.ToString()).FastToLower();
-			ListOfFields fields = (sections[rs]);
+			String section = rs.ToString().FastToLower();
+			ListOfFields fields = sections[rs];
 			for (Int32 i = 0; i < fields.Count; i++)
 			{
 				DPField dpfld;
@@ -465,7 +465,6 @@ namespace Lanralin.Core.Calculator
 			if (ftype == null)
 				ftype = typeof(Double);
 
-			String grp = section;
 			String symbolDB = dpfld.DBField.FastToLower();
 			String symbol   = dpfld.Symbol.FastToLower();
 			// The first section to list a database field keeps its symbol; a repeat is ignored
@@ -487,7 +486,7 @@ namespace Lanralin.Core.Calculator
 			if (String.IsNullOrEmpty(header))
 				header = dpfld.Caption;
 			header = header.Replace("^", "|");
-			DefineField(symbol, cap, ftype, fmt, false, grp, header);
+			DefineField(symbol, cap, ftype, fmt, false, section, header);
 		}
 		private bool TryParseReportSection(String s, out ReportSection rsection)
 		{

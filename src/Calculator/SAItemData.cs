@@ -81,9 +81,8 @@ namespace Lanralin.Core.Calculator
 		{
 			if (m_Timer != null)
 				return;
-			TimerCallback tcb = new TimerCallback(TimerReadValues);
 			// Created stopped (due time -1); Start fires a single run at once with no repeat.
-			m_Timer = new Timer(tcb, null, -1, -1);			
+			m_Timer = new Timer(TimerReadValues, null, -1, -1);			
 		}
 		protected virtual void TimerReadValues(Object state)
 		{

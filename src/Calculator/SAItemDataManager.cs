@@ -181,7 +181,7 @@ namespace Lanralin.Core.Calculator
 		{
 			if (m_ClearCacheThread != null)
 				return;
-			m_ClearCacheThread = new System.Threading.Thread(new ThreadStart(ClearCacheThreadCallback));
+			m_ClearCacheThread = new Thread(ClearCacheThreadCallback);
 			m_ClearCacheThread.IsBackground = true;
 			m_ClearCacheThread.Start();
 		}
