@@ -81,8 +81,8 @@ namespace Lanralin.Core.Calculator
 		{
 			if (m_Timer != null)
 				return;
-			// Created stopped (due time -1); Start fires a single run at once with no repeat.
-			m_Timer = new Timer(TimerReadValues, null, -1, -1);			
+			// Created stopped; Start fires a single run at once with no repeat.
+			m_Timer = new Timer(TimerReadValues, null, Timeout.Infinite, Timeout.Infinite);			
 		}
 		protected virtual void TimerReadValues(Object state)
 		{
@@ -97,11 +97,11 @@ namespace Lanralin.Core.Calculator
 		{
 			if (Item == null)
 				return;
-			m_Timer.Change(0, -1);
+			m_Timer.Change(0, Timeout.Infinite);
 		}	
 		public virtual void Stop()
 		{
-			m_Timer.Change(-1, -1);
+			m_Timer.Change(Timeout.Infinite, Timeout.Infinite);
 		}	
 
 		protected Timer m_Timer;
