@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Data;
 using System.Text.RegularExpressions;
-using System.Threading;
 
 
 namespace Lanralin.Core
@@ -127,18 +126,10 @@ namespace Lanralin.Core
 				// building it.
 				if (m_Instance == null)
 				{
-					bool lockTaken = false;
-					try
+					lock (m_SyncLockObject)
 					{
-						Monitor.Enter(m_SyncLockObject, ref lockTaken);
 						if (m_Instance == null)
 							m_Instance = new CompaniesManager();
-
-					}
-					finally
-					{
-						if (lockTaken)
-							Monitor.Exit(m_SyncLockObject);
 					}
 				}
 				return m_Instance;

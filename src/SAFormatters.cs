@@ -54,26 +54,22 @@ namespace Lanralin.Core
 					// Always hands out a copy, so callers cannot alter the shared table.
 					if (m_Dictionary == null)
 					{
-						if (m_Dictionary == null)
-						{
-							m_Dictionary = new Dictionary<FormatType, Formatter>();
-							m_Dictionary.Add(FormatType.FMT_VAL           , m_ValFmt			);
-							m_Dictionary.Add(FormatType.FMT_VAL1DIGIT     , m_Val1DigitFmt      );
-							m_Dictionary.Add(FormatType.FMT_VAL2DIGITS    , m_Val2DigitsFmt     );
-							m_Dictionary.Add(FormatType.FMT_VAL2DIGITS_N  , m_Val2DigitsNFmt    );
-							m_Dictionary.Add(FormatType.FMT_PERC          , m_PercFmt			);
-							m_Dictionary.Add(FormatType.FMT_PERC1DIGIT    , m_Perc1DigitFmt     );
-							m_Dictionary.Add(FormatType.FMT_PERC2DIGITS   , m_Perc2DigitsFmt    );
-							m_Dictionary.Add(FormatType.FMT_PERC2DIGITS_N , m_Perc2DigitsNFmt   );
-							m_Dictionary.Add(FormatType.FMT_VAL_SIGN      , m_ValSignFmt        );
-							m_Dictionary.Add(FormatType.FMT_VAL1DIGIT_SIGN, m_Val1DigitSignFmt  );
-							m_Dictionary.Add(FormatType.FMT_STR           , m_StringFmt		    );
-							m_Dictionary.Add(FormatType.FMT_DATE          , m_DateFmt			);
-							m_Dictionary.Add(FormatType.FMT_DEF_VAL       , m_DefaultValFmt     );
-							m_Dictionary.Add(FormatType.FMT_DEF_PERC      , m_DefaultPercFmt    );
-							m_Dictionary.Add(FormatType.FMT_DEF_REL       , m_DefaultRelFmt     );
-						}
-						return new Dictionary<FormatType, Formatter>(m_Dictionary);
+						m_Dictionary = new Dictionary<FormatType, Formatter>();
+						m_Dictionary.Add(FormatType.FMT_VAL           , m_ValFmt			);
+						m_Dictionary.Add(FormatType.FMT_VAL1DIGIT     , m_Val1DigitFmt      );
+						m_Dictionary.Add(FormatType.FMT_VAL2DIGITS    , m_Val2DigitsFmt     );
+						m_Dictionary.Add(FormatType.FMT_VAL2DIGITS_N  , m_Val2DigitsNFmt    );
+						m_Dictionary.Add(FormatType.FMT_PERC          , m_PercFmt			);
+						m_Dictionary.Add(FormatType.FMT_PERC1DIGIT    , m_Perc1DigitFmt     );
+						m_Dictionary.Add(FormatType.FMT_PERC2DIGITS   , m_Perc2DigitsFmt    );
+						m_Dictionary.Add(FormatType.FMT_PERC2DIGITS_N , m_Perc2DigitsNFmt   );
+						m_Dictionary.Add(FormatType.FMT_VAL_SIGN      , m_ValSignFmt        );
+						m_Dictionary.Add(FormatType.FMT_VAL1DIGIT_SIGN, m_Val1DigitSignFmt  );
+						m_Dictionary.Add(FormatType.FMT_STR           , m_StringFmt		    );
+						m_Dictionary.Add(FormatType.FMT_DATE          , m_DateFmt			);
+						m_Dictionary.Add(FormatType.FMT_DEF_VAL       , m_DefaultValFmt     );
+						m_Dictionary.Add(FormatType.FMT_DEF_PERC      , m_DefaultPercFmt    );
+						m_Dictionary.Add(FormatType.FMT_DEF_REL       , m_DefaultRelFmt     );
 					}
 					return new Dictionary<FormatType, Formatter>(m_Dictionary);
 				}
