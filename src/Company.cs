@@ -14,12 +14,12 @@ namespace Lanralin.Core
 	{
 	}
 	/// <summary>
-	/// Implements a singleton design pattern for handling a single instance of a CompanyManager object.
+	/// Implements a singleton design pattern for handling a single instance of a CompaniesManager object.
 	/// </summary>
 	public class CompaniesManager : ISADataProviderListener
 	{
 		/// <summary>
-		/// Holds the single instance of the CompanyManager object.
+		/// Holds the single instance of the CompaniesManager object.
 		/// </summary>
 		private static CompaniesManager m_Instance;
 		/// <summary>
@@ -94,7 +94,7 @@ namespace Lanralin.Core
 		{
 			// The pattern is a regular expression, not a plain substring, and an invalid pattern
 			// throws when the Regex is built.
-			CompanyList a = new CompanyList();
+			CompanyList found = new CompanyList();
 			Regex r;
 			if ((searchOptions & CompanySearchOptions.CaseSensitive) != 0)
 				r = new Regex(searchPattern, RegexOptions.Compiled);
@@ -107,15 +107,15 @@ namespace Lanralin.Core
 				// Each company is added at most once, even when both its name and its full name
 				// match.
 				if (name && r.Match(c.Name).Success)
-					a.Add(c);
+					found.Add(c);
 				else if (fullName && r.Match(c.FullName).Success)
-					a.Add(c);
+					found.Add(c);
 			}
-			return a;
+			return found;
 		}
 
 		/// <summary>
-		/// A single access point to the CompanyData object instance.
+		/// A single access point to the CompaniesManager object instance.
 		/// </summary>
 		public static CompaniesManager Instance
 		{

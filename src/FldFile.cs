@@ -14,7 +14,7 @@ namespace Lanralin.Core
 		/// <summary>
 		/// The fields grouped by report section: started anew by each load method, like m_Fields.
 		/// </summary>
-		private ReportSectionDPFieldDictionary m_ReportSecionFields = new ReportSectionDPFieldDictionary();
+		private ReportSectionDPFieldDictionary m_ReportSectionFields = new ReportSectionDPFieldDictionary();
 		public FldFile()
 		{
 		}
@@ -23,26 +23,26 @@ namespace Lanralin.Core
 		{
 			using System.IO.StreamReader file = new System.IO.StreamReader(saFieldsFileName, Encoding.GetEncoding(Hebrew.OemCodePage));
 			m_Fields = new Dictionary<string, DPField>();
-			m_ReportSecionFields = new ReportSectionDPFieldDictionary();
+			m_ReportSectionFields = new ReportSectionDPFieldDictionary();
 			while (!file.EndOfStream)
 			{ // read the file
-				string l = Lanralin.Hebrew.L2P(file.ReadLine(), false);
-				if (!l.Trim().StartsWith("//") && l.Trim().Length != 0)
+				string line = Lanralin.Hebrew.L2P(file.ReadLine(), false);
+				if (!line.Trim().StartsWith("//") && line.Trim().Length != 0)
 				{
 					DPField field = new DPField();
-					field.LoadFromTxtFileLine(l, calculateCaptions);
+					field.LoadFromTxtFileLine(line, calculateCaptions);
 					// A DBField repeated in the file throws here, after some fields are already
 					// loaded.
 					m_Fields.Add(field.DBField, field);
 
 					// A field's Section is mapped to a ReportSection, and the field is grouped
 					// under that section.
-					ReportSection i = SaConvert.StringReportSection(field.Section);
+					ReportSection section = SaConvert.StringReportSection(field.Section);
 					DPFieldList dpListForthisSection;
-					if (!m_ReportSecionFields.TryGetValue(i, out dpListForthisSection))
+					if (!m_ReportSectionFields.TryGetValue(section, out dpListForthisSection))
 					{
 						dpListForthisSection = new DPFieldList();
-						m_ReportSecionFields.Add(i, dpListForthisSection);
+						m_ReportSectionFields.Add(section, dpListForthisSection);
 					}
 					dpListForthisSection.Add(field);
 				}
@@ -67,7 +67,7 @@ namespace Lanralin.Core
 		public void LoadFromXml(string fileName)
 		{
 			m_Fields = new Dictionary<string, DPField>();
-			m_ReportSecionFields = new ReportSectionDPFieldDictionary();
+			m_ReportSectionFields = new ReportSectionDPFieldDictionary();
 			XmlDocument doc = new XmlDocument();
 			// Stops external resources from being fetched while the file loads.
 			doc.XmlResolver = null;
@@ -80,12 +80,12 @@ namespace Lanralin.Core
 				field.LoadFromElement((XmlElement)fieldElement);
 				m_Fields.Add(field.DBField, field);
 
-				ReportSection i = SaConvert.StringReportSection(field.Section);
+				ReportSection section = SaConvert.StringReportSection(field.Section);
 				DPFieldList dpListForthisSection;
-				if (!m_ReportSecionFields.TryGetValue(i, out dpListForthisSection))
+				if (!m_ReportSectionFields.TryGetValue(section, out dpListForthisSection))
 				{
 					dpListForthisSection = new DPFieldList();
-					m_ReportSecionFields.Add(i, dpListForthisSection);
+					m_ReportSectionFields.Add(section, dpListForthisSection);
 				}
 				dpListForthisSection.Add(field);
 			}
@@ -94,9 +94,9 @@ namespace Lanralin.Core
 		{
 			get { return m_Fields; }
 		}
-		public ReportSectionDPFieldDictionary ReportSecionFields
+		public ReportSectionDPFieldDictionary ReportSectionFields
 		{
-			get { return m_ReportSecionFields; }
+			get { return m_ReportSectionFields; }
 		}
 	}
 }

@@ -223,7 +223,7 @@ namespace Lanralin.Core
 
             // Sections come from the field file's own section lists, not from the hierarchy file,
             // so this table has no depth column.
-            DPFieldList flist = m_ReportFields.ReportSecionFields.GetSectionFields( repSection);
+            DPFieldList flist = m_ReportFields.ReportSectionFields.GetSectionFields( repSection);
             foreach (var fld in flist)
             {
                 DataRow row = table.NewRow();
@@ -532,7 +532,7 @@ namespace Lanralin.Core
                     int m = int.Parse( rx.D1 );
                     // The annualising factor depends on the column's month and the period kind.
                     // See MonthToMult.
-                    double monthMultplicator = MonthToMult(m, periodKind);
+                    double monthMultiplicator = MonthToMult(m, periodKind);
 
                     try 
                     {
@@ -548,21 +548,21 @@ namespace Lanralin.Core
                             {
                                 var profitBeforeTax = GetFieldRowValue(rowNameToIndex, "Profit_before_tax", allTable, col.ColumnName);
                                 var shareHoldersEquity = GetFieldRowValue(rowNameToIndex, "Shareholder_equity", allTable, col.ColumnName);
-                                calcVal = profitBeforeTax / shareHoldersEquity * monthMultplicator;
+                                calcVal = profitBeforeTax / shareHoldersEquity * monthMultiplicator;
                                 break;
                             }
                         case "r_net2tot_bal":
                             {
                                 var NetEarnings= GetFieldRowValue(rowNameToIndex, "Net_earnings", allTable, col.ColumnName);
                                 var TotalBalance = GetFieldRowValue(rowNameToIndex, "Total_balance", allTable, col.ColumnName);
-                                calcVal = NetEarnings / TotalBalance * monthMultplicator;
+                                calcVal = NetEarnings / TotalBalance * monthMultiplicator;
                                 break;
                             }
                         case "r_cust_cycle":
                             {
                                 var Revenues = GetFieldRowValue(rowNameToIndex, "Revenues", allTable, col.ColumnName);
                                 var Customer = GetFieldRowValue(rowNameToIndex, "Customer", allTable, col.ColumnName);
-                                calcVal = Revenues / Customer * monthMultplicator;
+                                calcVal = Revenues / Customer * monthMultiplicator;
                                 break;
                             }
                         case "r_recv_n_cust_days":
@@ -574,28 +574,28 @@ namespace Lanralin.Core
                                 // revenues 500 with factor 2 gives 1000 a year; with receivables
                                 // plus customers of 100, the result is 365 * 100 / 1000 = 36.5
                                 // days.
-                                calcVal = 365*(Receivable + Customer) / (Revenues * monthMultplicator );
+                                calcVal = 365*(Receivable + Customer) / (Revenues * monthMultiplicator );
                                 break;
                             }
                         case "r_ROA":
                             {
                                 var Revenues = GetFieldRowValue(rowNameToIndex, "Revenues", allTable, col.ColumnName);
                                 var TotalBalance = GetFieldRowValue(rowNameToIndex, "Total_balance", allTable, col.ColumnName);
-                                calcVal = Revenues / TotalBalance * monthMultplicator;
+                                calcVal = Revenues / TotalBalance * monthMultiplicator;
                                 break;
                             }
                         case "r_inventory_cycle":
                             {
                                 var CostOfSales = GetFieldRowValue(rowNameToIndex, "Cost_of_sales", allTable, col.ColumnName);
                                 var Inventory = GetFieldRowValue(rowNameToIndex, "Inventory", allTable, col.ColumnName);
-                                calcVal = CostOfSales / Inventory * monthMultplicator;
+                                calcVal = CostOfSales / Inventory * monthMultiplicator;
                                 break;
                             }
                         case "r_recv_days":
                             {
                                 var Revenues = GetFieldRowValue(rowNameToIndex, "Revenues", allTable, col.ColumnName);
                                 var Receivable = GetFieldRowValue(rowNameToIndex, "Receivable", allTable, col.ColumnName);
-                                calcVal = 365 * Receivable / (Revenues * monthMultplicator);
+                                calcVal = 365 * Receivable / (Revenues * monthMultiplicator);
                                 break;
                             }
                         case "r_net_profit":
@@ -632,7 +632,7 @@ namespace Lanralin.Core
                             {
                                 var SecuritiesAndCash= GetFieldRowValue(rowNameToIndex, "Securities_and_cash", allTable, col.ColumnName);
                                 var Revenues= GetFieldRowValue(rowNameToIndex, "Revenues", allTable, col.ColumnName);
-                                calcVal = SecuritiesAndCash/(Revenues*monthMultplicator);
+                                calcVal = SecuritiesAndCash/(Revenues*monthMultiplicator);
                                 break;
                             }
                         case "r_liq2tot_bal":
@@ -707,14 +707,14 @@ namespace Lanralin.Core
                             {
                                 var NetEarnings= GetFieldRowValue(rowNameToIndex, "Net_earnings", allTable, col.ColumnName);
                                 var ShareholderEquity= GetFieldRowValue(rowNameToIndex, "Shareholder_equity", allTable, col.ColumnName);
-                                calcVal = NetEarnings * monthMultplicator / ShareholderEquity;
+                                calcVal = NetEarnings * monthMultiplicator / ShareholderEquity;
                                 break;
                             }
                         case "r_pe_flow":
                             {
                                 var CNaMarketVal= GetFieldRowValue(rowNameToIndex, "cNa_market_val", allTable, col.ColumnName);
                                 var CFOperAct= GetFieldRowValue(rowNameToIndex, "CF_oper_act", allTable, col.ColumnName);
-                                calcVal = CNaMarketVal / (CFOperAct * monthMultplicator);
+                                calcVal = CNaMarketVal / (CFOperAct * monthMultiplicator);
                                 break;
                             }
                         case "r_flow2intrest":
@@ -728,7 +728,7 @@ namespace Lanralin.Core
                             {
                                 var CFOperAct= GetFieldRowValue(rowNameToIndex, "CF_oper_act", allTable, col.ColumnName);
                                 var TotalBalance= GetFieldRowValue(rowNameToIndex, "Total_balance", allTable, col.ColumnName);
-                                calcVal = CFOperAct * monthMultplicator / TotalBalance;
+                                calcVal = CFOperAct * monthMultiplicator / TotalBalance;
                                 break;
                             }
                         case "r_flow2rev":
@@ -742,7 +742,7 @@ namespace Lanralin.Core
                             {
                                 var CNaMarketVal= GetFieldRowValue(rowNameToIndex, "cNa_market_val", allTable, col.ColumnName);
                                 var Revenues= GetFieldRowValue(rowNameToIndex, "Revenues", allTable, col.ColumnName);
-                                calcVal = CNaMarketVal / (Revenues * monthMultplicator);
+                                calcVal = CNaMarketVal / (Revenues * monthMultiplicator);
                                 break;
                             }
                         case "r_pe_asset":
@@ -764,7 +764,7 @@ namespace Lanralin.Core
                             {
                                 var CNaMarketVal= GetFieldRowValue(rowNameToIndex, "cNa_market_val", allTable, col.ColumnName);
                                 var OperProfit= GetFieldRowValue(rowNameToIndex, "Oper_profit", allTable, col.ColumnName);
-                                calcVal = CNaMarketVal/ (OperProfit * monthMultplicator);
+                                calcVal = CNaMarketVal/ (OperProfit * monthMultiplicator);
                                 break;
                             }
                         case "r_pe_profit":
@@ -780,7 +780,7 @@ namespace Lanralin.Core
                                 {
                                     if (double.IsNaN(UncosolidatedPart))
                                         UncosolidatedPart = 0.0;
-                                    calcVal = CNaMarketVal / ((NetEarnings - UncosolidatedPart) * monthMultplicator);
+                                    calcVal = CNaMarketVal / ((NetEarnings - UncosolidatedPart) * monthMultiplicator);
                                 }
                                 break;
                             }

@@ -69,7 +69,7 @@ namespace Lanralin.Core
 
             // Listeners are notified outside the lock, after the state is Initialized, so their
             // callbacks see a usable provider.
-            OnFinishInintialize();
+            OnFinishInitialize();
         }
 
         protected SADataProvider()
@@ -124,7 +124,7 @@ namespace Lanralin.Core
             Initialize(m_Serv);
         }
 
-        private void OnFinishInintialize()
+        private void OnFinishInitialize()
         {
             for (int i = 0; i < m_Listeners.Count; i++)
             {
@@ -218,13 +218,13 @@ namespace Lanralin.Core
                 DataTable dataTable;
                 if (!m_CompanyBalancesTables.TryGetValue(companyId, out dataTable))
                 {
-                    dataTable = UpdateComapyTable(companyId);
+                    dataTable = UpdateCompanyTable(companyId);
                 }
                 return dataTable;                
             }
         }
 
-        private DataTable UpdateComapyTable(int companyId)
+        private DataTable UpdateCompanyTable(int companyId)
         {
             Lanralin.Logger.WriteVerbose("SADataProvider.GetCompanyBalanceTable() - start");
             // Rows come newest quarter first (Qtr DESC); the methods that read row 0 or return the
@@ -242,9 +242,9 @@ namespace Lanralin.Core
             return dataTable;
         }
 
-        public bool IsPartBalanceReport(int companyId, DateTime balaneDate)
+        public bool IsPartBalanceReport(int companyId, DateTime balanceDate)
         {
-            if (balaneDate == DateTime.MinValue)
+            if (balanceDate == DateTime.MinValue)
             {
                 return false;
             }
@@ -259,7 +259,7 @@ namespace Lanralin.Core
             {
                 // The date is formatted as dd/MM/yyyy to match how Date_balance appears in the
                 // table.
-                string selectStatement = string.Format("Date_balance = '{0}'", balaneDate.ToString("dd/MM/yyyy"));
+                string selectStatement = string.Format("Date_balance = '{0}'", balanceDate.ToString("dd/MM/yyyy"));
                 DataRow[] rows = companyBalanceTable.Select(selectStatement);
                 if (rows.Length > 0)
                 {
@@ -426,7 +426,7 @@ namespace Lanralin.Core
             return reportKind;
         }
 
-        public DataTable GetReportSection(DataTable currentCompanyABalTable, ReportSection repSection, PeriodKind reportKind)
+        public DataTable GetReportSection(DataTable currentCompanyABalTable, ReportSection repSection, PeriodKind periodKind)
         {
             DataTable repSectionTab;
 
@@ -447,20 +447,20 @@ namespace Lanralin.Core
                 
                 if (repSection == ReportSection.Ratios)
                 {
-                    if (reportKind == PeriodKind.CalcQuarter)
+                    if (periodKind == PeriodKind.CalcQuarter)
                     {
                         quartersBalTable = RepBuilder.CalcQuarterdata(quartersBalTable);
                     }
-                    else if (reportKind == PeriodKind.CalcYearly)
+                    else if (periodKind == PeriodKind.CalcYearly)
                     {
                         quartersBalTable = RepBuilder.Calc4Quartersdata(quartersBalTable);
                     }
 
-                    repSectionTab = RepBuilder.FillRatiosValues(repSectionTab, quartersBalTable, quartersMapping, reportKind);
+                    repSectionTab = RepBuilder.FillRatiosValues(repSectionTab, quartersBalTable, quartersMapping, periodKind);
                 }
                 else
                 {
-                    repSectionTab = RepBuilder.FillSummaryValues(repSectionTab, quartersBalTable, quartersMapping, reportKind);
+                    repSectionTab = RepBuilder.FillSummaryValues(repSectionTab, quartersBalTable, quartersMapping, periodKind);
                 }
 
                 return repSectionTab;
@@ -468,11 +468,11 @@ namespace Lanralin.Core
 
             // Other sections convert the section table itself to single-quarter or four-quarter
             // figures; any other period kind is returned unchanged.
-            if (reportKind == PeriodKind.CalcQuarter)
+            if (periodKind == PeriodKind.CalcQuarter)
             {
                 repSectionTab = RepBuilder.CalcQuarterdata(repSectionTab);
             }
-            else if (reportKind == PeriodKind.CalcYearly)
+            else if (periodKind == PeriodKind.CalcYearly)
             {
                 repSectionTab = RepBuilder.Calc4Quartersdata(repSectionTab);
             }

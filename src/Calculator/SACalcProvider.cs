@@ -53,11 +53,11 @@ namespace Lanralin.Core.Calculator
 
 		public override bool Initialize(ICoreServer server)
 		{
-			bool ratc = base.Initialize(server);
+			bool initialized = base.Initialize(server);
 			// The shared manager gets the server and starts its cache-expiry thread here; repeat
 			// calls do not start a second thread.
 			SAItemDataManager.Instance.Initialize(CoreServ);
-			return ratc;
+			return initialized;
 		}
 		protected override void OnCalculate(
 			String			userId,
@@ -163,7 +163,7 @@ namespace Lanralin.Core.Calculator
 			// One call writes every field of the section (or the company fields) to the cache; the
 			// requested value is then read back from it.
 			if (fieldsGroup == "default")
-				FillDefaulFieldsValues(userId, item, f, context, pvalues, saireport);
+				FillDefaultFieldsValues(userId, item, f, context, pvalues, saireport);
 			else
 				this.FillFieldsValues(saireport, balanceDate, fullReport, item, context, pvalues);
 				
@@ -176,7 +176,7 @@ namespace Lanralin.Core.Calculator
 			
 			return val;
 		}
-		private void FillDefaulFieldsValues(
+		private void FillDefaultFieldsValues(
 			String			userId,
 			Item			item,
 			Field			f,
@@ -197,7 +197,7 @@ namespace Lanralin.Core.Calculator
 			Context			context,
 			ParamsValues	pvalues)
 		{
-			DataTable			quarter	= saireport.ReportTable;
+			DataTable			report	= saireport.ReportTable;
 			// Report columns are named by month and two-digit year, e.g. 31 Mar 2015 gives
 			// "03/15".
 			String				fullQtrDayStr = balanceDate.ToString("MM/yy");
@@ -208,11 +208,11 @@ namespace Lanralin.Core.Calculator
 				bCheckExistingData = false;
 			
 			String symbolColumnName = "fieldSymbol";
-			foreach(DataRow fin in quarter.Rows)
+			foreach(DataRow row in report.Rows)
 			{
 				try
 				{
-					String lSymbol = fin[symbolColumnName].ToString().FastToLower();
+					String lSymbol = row[symbolColumnName].ToString().FastToLower();
 					String symbol;
 					// Report rows carry the database field name; it maps to the display symbol,
 					// falling back to the name itself.
@@ -230,7 +230,7 @@ namespace Lanralin.Core.Calculator
 					DPField dpfld = null;
 					try
 					{
-						dpfld = fin["FieldProperties"] as DPField;
+						dpfld = row["FieldProperties"] as DPField;
 					}
 					catch {}
 						
@@ -242,7 +242,7 @@ namespace Lanralin.Core.Calculator
 						{
 							// A missing column for the date throws; that case is treated as no
 							// value.
-							try{ val = fin[fullQtrDayStr]; } catch { val = null; }
+							try{ val = row[fullQtrDayStr]; } catch { val = null; }
 						}
 						if (val == null)
 							val = CoreResult.NoValue;
@@ -406,7 +406,7 @@ namespace Lanralin.Core.Calculator
 			if (!SADataProvider.Instance.RepBuilder.Initialized)
 				SADataProvider.Instance.RepBuilder.Initialize();
 			
-			ReportSectionDPFieldDictionary    rsfDictionary  = SADataProvider.Instance.RepBuilder.ReportFields.ReportSecionFields;
+			ReportSectionDPFieldDictionary    rsfDictionary  = SADataProvider.Instance.RepBuilder.ReportFields.ReportSectionFields;
 			foreach(ReportSection rsection in rsfDictionary.Keys)
 			{
 				// The Undefined section is skipped so it never becomes a field group.

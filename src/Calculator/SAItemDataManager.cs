@@ -113,9 +113,9 @@ namespace Lanralin.Core.Calculator
 				return saitem;
 			}
 		}
-		private String GetKey(Item item, ReportSection repSection, PeriodKind reportKind)
+		private String GetKey(Item item, ReportSection repSection, PeriodKind periodKind)
 		{
-			return String.Format("{0}-{1}-{2}", item.Symbol, repSection, reportKind);
+			return String.Format("{0}-{1}-{2}", item.Symbol, repSection, periodKind);
 		}
 
 		public SAItemReport GetSAItemReport(String userId, Item item, ReportSection repSection, PeriodKind periodKind)
