@@ -66,13 +66,13 @@ namespace Lanralin.Core
     /// </summary>
     public enum PeriodKind
     {
-        /// <summary>
-        /// CalcYearly has no Description attribute, unlike the two members above it.
-        /// </summary>
         [Description("Accumulated")]
         Accumulated,
         [Description("CalcQuarter")]
         CalcQuarter,
+        /// <summary>
+        /// CalcYearly has no Description attribute, unlike the two members above it.
+        /// </summary>
         CalcYearly
     }
 
